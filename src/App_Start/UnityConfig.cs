@@ -2,7 +2,8 @@ using Ixvera.Ctlrsvc.FileExchanger.UploadConfig;
 using Ixvera.Proglibs.Dus;
 using System;
 using System.Web;
-using Microsoft.Practices.Unity;
+using Unity;
+using Unity.Injection;
 
 namespace Ixvera.Ctlrsvc.FileExchanger.App_Start
 {

@@ -1,4 +1,4 @@
-using Microsoft.Practices.Unity;
+using Unity;
 using Ixvera.Proglibs.Dus;
 using System;
 using System.Collections.Generic;
