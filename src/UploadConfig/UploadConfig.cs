@@ -36,7 +36,7 @@ namespace Ixvera.Ctlrsvc.FileExchanger.UploadConfig
             Dus.Trace2("Initializing upload configurations based on UploadConfigurations.json");
             // A missing file or malformed JSON throws here, and the instance stays null, so the
             // next call tries again.
-            uploadConfigurations = JsonConvert.DeserializeObject<Dictionary<UploadType, UploadConfiguration>>(File.ReadAllText(pathProvider.MapPath("~\\UploadConfigurations.json")));
+            uploadConfigurations = JsonConvert.DeserializeObject<Dictionary<UploadType, UploadConfiguration>>(File.ReadAllText(pathProvider.MapPath("~/UploadConfigurations.json")));
         }
 
         /// <summary>

@@ -1,0 +1,1 @@
+<%@ Application Inherits="Ixvera.Ctlrsvc.FileExchanger.WebApiApplication" Language="C#" %>
