@@ -17,6 +17,8 @@ namespace Ixvera.Ctlrsvc.FileExchanger.Controllers
     [RotiTokenAuthorize]
     public class FileUploadController : ApiController
     {
+        private static readonly object fileUidLock = new object();
+        private static long lastFileUid;
         private readonly IPathProvider pathProvider;
         private readonly HttpContextBase httpContext;
 
@@ -62,8 +64,14 @@ namespace Ixvera.Ctlrsvc.FileExchanger.Controllers
                 return BadRequest();
             }
 
-            // Generates a unique UID for upload file
-            var fileUid = DateTime.UtcNow.Ticks.ToString();
+            // Generates a unique UID for upload file: the current ticks, or one more than the last
+            // UID when uploads arrive within the clock's resolution
+            string fileUid;
+            lock (fileUidLock)
+            {
+                lastFileUid = Math.Max(DateTime.UtcNow.Ticks, lastFileUid + 1);
+                fileUid = lastFileUid.ToString();
+            }
             var fileName = $"JDFTicket_{fileUid}";
             var fileSaveName = Path.Combine(uploadConfig.UploadPath, fileName);
 
