@@ -86,7 +86,7 @@ namespace Ixvera.Ctlrsvc.FileExchanger.Controllers
 
             // The limit is exclusive: with MaxFileSize 1048576, a file of exactly 1048576 bytes is
             // rejected.
-            if (httpRequestFile.ContentLength >= (uploadConfig.MaxFileSize))
+            if (httpRequestFile.ContentLength >= uploadConfig.MaxFileSize)
             {
                 Dus.Trace2("File size exceeds maximum allowed size");
                 return BadRequest();
